@@ -39,7 +39,7 @@ public sealed class CarryAudit : IRpcAudit
 
         var reason = ReasonAgainst(call, carrier, target);
         // If the carry is refused, this sends a drop of the same target to the other clients.
-        var recovery = new Recovery("dropped them", to => carrier.photonView.RPC("RPCA_Drop", to, targetView), others: true);
+        var recovery = new Recovery("dropped them", to => carrier.photonView.RPC("RPCA_Drop", to, targetView), mirrorsOnMe: true);
 
         return reason == null
             || _guard.Refuse(call.Sender, target, FindingCategory.Cheats, Tag, $"picked up {PlayerNames.Name(targetView.Owner)} {reason}", _detection.BlockForcedActions.Value, recovery);

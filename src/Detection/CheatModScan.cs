@@ -5,9 +5,9 @@ using PeakSentinel.Protection;
 using PeakSentinel.Reporting;
 using PeakSentinel.Settings;
 using UnityEngine;
-using Player = Photon.Realtime.Player;
 
 namespace PeakSentinel.Detection;
+using Player = Photon.Realtime.Player;
 
 /// <summary>
 /// Cheat mods that mark their users with a player property. Users are reported,

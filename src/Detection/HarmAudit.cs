@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using HarmonyLib;
 using Peak;
 using Photon.Pun;
-using Photon.Realtime;
 using PeakSentinel.Compat;
 using PeakSentinel.Network;
 using PeakSentinel.Reporting;
@@ -10,6 +9,7 @@ using PeakSentinel.Settings;
 using UnityEngine;
 
 namespace PeakSentinel.Detection;
+using Photon.Realtime;
 
 /// <summary>
 /// Settles what a player may do to someone else's body: kill it, knock it out, curse it,
@@ -87,7 +87,7 @@ public sealed class HarmAudit : IRpcAudit {
         if (call.Method == "WarpPlayerRPC" && call.Sender != null && !call.FromLocal
             && call.Argument(0) is Vector3 destination && !IsSane(destination))
             return _guard.Refuse(call.Sender, call.Component<Character>(), FindingCategory.Cheats, InfinityTag,
-                "warped " + PlayerNames.Name(call.Owner) + " to an invalid position " + destination + " (black screen), always blocked", undeniable: true,
+                "warped " + PlayerNames.Name(call.Owner) + " to an invalid position " + destination + " (black screen), always blocked", block: true,
                 recovery: PhotonNetwork.IsMasterClient ? Return(call.Component<Character>(), PlayerNames.Name(call.Owner)) : null);
         // The self-harm checks must come before the gate at the next check but one, because that
         // gate lets through every call from the body's owner.
@@ -259,7 +259,7 @@ public sealed class HarmAudit : IRpcAudit {
             character.photonView.RPC("RPCA_ReviveAtPosition", target, place, false, -1);
             if (skeleton)
                 _later.After(viewId, SkeletonReturnSeconds, () => ReturnSkeleton(culprit, character, victim, target));
-        }, erased: true);
+        }, mirrorsOnMe: true);
     }
 
     void ReturnSkeleton(Player culprit, Character character, string victim, RpcTarget target) {
@@ -276,12 +276,12 @@ public sealed class HarmAudit : IRpcAudit {
         // Read before the sync applies, so this is the amount to go back to.
         int amount = character.data.petrifyAmount;
         return new Recovery($"returned the petrification of {victim} to {amount}%",
-            target => character.photonView.RPC("RPC_SyncPetrify", target, amount), erased: true);
+            target => character.photonView.RPC("RPC_SyncPetrify", target, amount), mirrorsOnMe: true);
     }
 
     Recovery WakeUp(Character character, string victim)
         => character == null ? null : new Recovery("woke " + victim + " up",
-            target => character.photonView.RPC("RPCA_UnPassOut", target), erased: true);
+            target => character.photonView.RPC("RPCA_UnPassOut", target), mirrorsOnMe: true);
 
     Recovery Return(Character character, string victim) {
         if (character == null) return null;

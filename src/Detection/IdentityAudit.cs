@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Photon.Pun;
-using Photon.Realtime;
 using PeakSentinel.Reporting;
 using PeakSentinel.Settings;
 using Steamworks;
@@ -10,6 +9,7 @@ using UnityEngine;
 using SteamId = System.UInt64;
 
 namespace PeakSentinel.Detection;
+using Photon.Realtime;
 
 /// <summary>
 /// A player's identity against itself through the match: renaming mid-game, an in-game name
@@ -77,7 +77,7 @@ public sealed class IdentityAudit : MonoBehaviour {
         // and is reported again.
         _lastNames[player.ActorNumber] = player.NickName;
         _report.Refuse(player, FindingCategory.Cheats, SpoofTag,
-            "changed their name mid-game (first seen as '" + first + "')", undeniable: false);
+            "changed their name mid-game (first seen as '" + first + "')", block: false);
     }
 
     void CheckSteamName(Player player) {
@@ -94,7 +94,7 @@ public sealed class IdentityAudit : MonoBehaviour {
         string note = "the in-game name differs from the Steam name '" + persona
             + "' of their Steam ID (name spoofing or a Steam rename)";
         _report.Tag(player, SpoofTag);
-        _report.Suspect(player, FindingCategory.Cheats, note, missed: false);
+        _report.Suspect(player, FindingCategory.Cheats, note, blocked: false);
     }
 
     void CheckSteamId(Player player) {
@@ -104,7 +104,7 @@ public sealed class IdentityAudit : MonoBehaviour {
         // The Add comes last, so the key is spent only on a real match.
         if (!player.IsLocal && userId == ownId && _reported.Add((player.ActorNumber, SteamIdKey + userId))) {
             _report.Refuse(player, FindingCategory.Cheats, SpoofTag, "uses your Steam ID (impersonation)",
-                undeniable: false);
+                block: false);
             return;
         }
         // The shared key allows one report per player even when several others carry the ID. Each
@@ -114,7 +114,7 @@ public sealed class IdentityAudit : MonoBehaviour {
                 && other.CustomProperties[UserIdProperty] is string otherId && otherId == userId
                 && _reported.Add((player.ActorNumber, SteamIdKey + userId)))
                 _report.Refuse(player, FindingCategory.Cheats, SpoofTag, "uses the same Steam ID as "
-                    + PlayerNames.Name(other) + " (impersonation)", undeniable: false);
+                    + PlayerNames.Name(other) + " (impersonation)", block: false);
     }
 
     bool TrySteamId(Player player, out SteamId id) {

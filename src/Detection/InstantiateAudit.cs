@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using HarmonyLib;
 using Peak;
 using Photon.Pun;
-using Photon.Realtime;
 using PeakSentinel.Compat;
 using PeakSentinel.Network;
 using PeakSentinel.Reporting;
@@ -10,6 +9,7 @@ using PeakSentinel.Settings;
 using UnityEngine;
 
 namespace PeakSentinel.Detection;
+using Photon.Realtime;
 
 /// <summary>
 /// Judges network spawns: a second copy of someone's own character, objects only the host may
@@ -167,7 +167,7 @@ public sealed class InstantiateAudit {
     bool RefuseClone(Player creator, int viewId) {
         // only the host can remove a spawn that already carries a view id
         if (!PhotonNetwork.IsMasterClient || viewId == 0)
-            return _report.Refuse(creator, FindingCategory.Cheats, CloneTag, CloneAction + BlockedNote, undeniable: true);
+            return _report.Refuse(creator, FindingCategory.Cheats, CloneTag, CloneAction + BlockedNote, block: true);
         _objects.RemoveForEveryone(viewId, creator);
         return _report.Recover(creator, FindingCategory.Cheats, CloneTag, CloneAction + RemovedNote);
     }
@@ -211,7 +211,7 @@ public sealed class InstantiateAudit {
         string prefab = PrefabOf(prefabPath);
         if (_detection.DangerousSpawns.Value && !creator.IsMasterClient && IsDangerous(prefab, prefabPath))
             _report.Refuse(creator, FindingCategory.Cheats, DangerousTag,
-                "spawned '" + prefab + "' (only the host may spawn it)", undeniable: false);
+                "spawned '" + prefab + "' (only the host may spawn it)", block: false);
     }
 
     // A statue spawned while no recent stab accounts for it.

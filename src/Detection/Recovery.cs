@@ -10,7 +10,7 @@ public sealed class Recovery
 {
     private readonly Action<RpcTarget> _apply;
 
-    public Recovery(string action, Action<RpcTarget> apply, bool mirrorsOnMe)
+    public Recovery(string action, Action<RpcTarget> apply, bool mirrorsOnMe = false)
     {
         Action = action;
         MirrorsOnMe = mirrorsOnMe;

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using Photon.Realtime;
 using UnityEngine;
 
 namespace PeakSentinel.Detection
 {
+    using Photon.Realtime;
     /// Remembers which players were flagged, and for a short while blames them.
     public sealed class SpawnBlame
     {

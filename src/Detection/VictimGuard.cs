@@ -1,12 +1,12 @@
 using System;
 using Photon.Pun;
-using Photon.Realtime;
 using PeakSentinel.Protection;
 using PeakSentinel.Reporting;
 using UnityEngine;
 
 namespace PeakSentinel.Detection
 {
+    using Photon.Realtime;
     /// The single answer to a bad RPC aimed at a player, shared by the detectors
     /// that need one.
     ///

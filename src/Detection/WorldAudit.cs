@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Photon.Pun;
-using Photon.Realtime;
 using PeakSentinel.Compat;
 using PeakSentinel.Game;
 using PeakSentinel.Network;
@@ -11,6 +10,7 @@ using Zorro.Core;
 
 namespace PeakSentinel.Detection
 {
+    using Photon.Realtime;
     /// A player doing something to the world that only the host is meant to do.
     ///
     /// Each rule names the event, the object it acts on, who is allowed to do it and

@@ -1,10 +1,10 @@
 using ExitGames.Client.Photon;
 using Photon.Pun;
-using Photon.Realtime;
 using PeakSentinel.Game;
 using UnityEngine;
 
 namespace PeakSentinel.Network;
+using Photon.Realtime;
 
 // Removes synced objects that somebody else created.
 public sealed class ForeignObjects

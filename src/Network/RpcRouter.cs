@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
 using Photon.Pun;
-using Photon.Realtime;
 using PeakSentinel.Reporting;
 using UnityEngine;
 
 namespace PeakSentinel.Network;
+using Photon.Realtime;
 
 // One decoded RPC, shared by every audit.
 public readonly struct RpcCall

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 
 namespace PeakSentinel.Network;
+using Photon.Realtime;
 
 // When each character was first seen, and when the room was joined.
 public sealed class SpawnClock : MonoBehaviour

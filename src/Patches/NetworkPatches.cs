@@ -2,11 +2,11 @@ using ExitGames.Client.Photon;
 using HarmonyLib;
 using PeakSentinel.Detection;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 using Zorro.Core;
 
 namespace PeakSentinel.Patches;
+using Photon.Realtime;
 
 [HarmonyPatch]
 public static class NetworkPatches

@@ -1,9 +1,9 @@
 using HarmonyLib;
-using Photon.Realtime;
 using PeakSentinel.Ui;
 using Portningsbolaget;
 
 namespace PeakSentinel.Patches;
+using Photon.Realtime;
 
 [HarmonyPatch]
 public static class PauseMenuPatches

@@ -1,9 +1,9 @@
 using PeakSentinel.Reporting;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 
 namespace PeakSentinel.Protection;
+using Photon.Realtime;
 
 /// <summary>
 /// Keeps the sentinel's own ban list in force.

@@ -3,10 +3,10 @@ using System.IO;
 using System.Text;
 using BepInEx.Configuration;
 using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 
 namespace PeakSentinel.Reporting;
+using Photon.Realtime;
 
 /// <summary>
 /// A detailed trace written to a file of its own: RPCs with their sender, view, owner and arguments,

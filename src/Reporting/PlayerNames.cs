@@ -1,6 +1,6 @@
-using Photon.Realtime;
 
 namespace PeakSentinel.Reporting;
+using Photon.Realtime;
 
 /// <summary>
 /// Player names for the report, with a fallback for when a name is not loaded yet.

@@ -1,7 +1,7 @@
-using Photon.Realtime;
 using Portningsbolaget.Platforms;
 
 namespace PeakSentinel.Reporting;
+using Photon.Realtime;
 
 /// <summary>
 /// Which platform family everyone in the room is on, read from the property the game writes when a player joins.

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using BepInEx.Logging;
-using PeakSentinel.UI;
 using Photon.Pun;
-using Photon.Realtime;
 
 namespace PeakSentinel.Reporting;
+using Photon.Realtime;
 
 /// <summary>
 /// One place for everything the mod reports about a player: the log, the debug trace,

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Photon.Realtime;
 
 namespace PeakSentinel.Reporting;
+using Photon.Realtime;
 
 /// <summary>
 /// Players the local player trusts, by account. What they do is recorded only as a notice,

@@ -70,9 +70,9 @@ namespace PeakSentinel.Speedrun
         private void AppendFindings(FindingLog findings, DateTime since)
         {
             var actor = PlayerNames.Actor(PhotonNetwork.LocalPlayer);
-            // Only the local player's findings count, only those not marked Clear, and only from
-            // the attempt start on.
-            var lines = findings.Findings.Where(finding => finding.Actor == actor && finding.Kind != FindingLog.Severity.Clear && finding.Time >= since)
+            // Only the local player's findings count, not their notices, and only from the attempt
+            // start on.
+            var lines = findings.Findings.Where(finding => finding.Actor == actor && finding.Kind != FindingKind.Notice && finding.Time >= since)
                                          .Select(finding => string.Format(FindingFormat, finding.Time, finding.Text))
                                          .ToList();
             AppendList(FindingsHeader, lines, NoAlerts);

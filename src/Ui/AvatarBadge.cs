@@ -2,12 +2,12 @@ using DG.Tweening;
 using PeakSentinel.Protection;
 using PeakSentinel.Reporting;
 using Photon.Pun;
-using Photon.Realtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace PeakSentinel.Ui;
+using Photon.Realtime;
 
 // Stamps a flagged player's lobby portrait with a standing glyph, so the crew list
 // carries the same judgement as the window roster: a pulsing coal "!" over a cheater,

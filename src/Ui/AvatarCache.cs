@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using PeakSentinel.Reporting;
 using Photon.Pun;
-using Photon.Realtime;
 using Portningsbolaget.Platforms;
 using UnityEngine;
 
 namespace PeakSentinel.Ui;
+using Photon.Realtime;
 
 // One Sprite per player's platform user id, fetched once through the platform's avatar
 // lookup and kept, so the list's rebuilds do not ask for it again.

@@ -22,7 +22,7 @@ public sealed class HotkeyButton
     public HotkeyButton(UiFactory ui, UnityEngine.Transform parent, ConfigEntry<Key> key)
     {
         _key = key;
-        _label = ui.Button(parent, string.Empty, Width, TextSize, StartListening).text;
+        _label = ui.Button(parent, string.Empty, Width, TextSize, StartListening).label;
         ShowKey();
     }
 

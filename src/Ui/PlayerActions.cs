@@ -1,9 +1,9 @@
 using PeakSentinel.Protection;
 using PeakSentinel.Reporting;
 using Photon.Pun;
-using Photon.Realtime;
 
 namespace PeakSentinel.Ui;
+using Photon.Realtime;
 
 /// <summary>The buttons a Sentinel can press for a player, and what pressing them does.</summary>
 public sealed class PlayerActions

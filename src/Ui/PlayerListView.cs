@@ -3,13 +3,13 @@ using System.Text;
 using PeakSentinel.Protection;
 using PeakSentinel.Reporting;
 using Photon.Pun;
-using Photon.Realtime;
 using Portningsbolaget.Platforms;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace PeakSentinel.Ui;
+using Photon.Realtime;
 
 /// <summary>Everybody in the room and what each of them just did.</summary>
 public sealed class PlayerListView

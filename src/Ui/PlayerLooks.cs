@@ -1,9 +1,9 @@
 using PeakSentinel.Reporting;
-using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace PeakSentinel.Ui;
+using Photon.Realtime;
 
 /// <summary>How a player looks and what they are doing, at a glance.</summary>
 public sealed class PlayerLooks

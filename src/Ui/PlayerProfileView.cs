@@ -1,7 +1,6 @@
 using System;
 using BepInEx.Logging;
 using Photon.Pun;
-using Photon.Realtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -12,6 +11,7 @@ using PeakSentinel.Ui;
 
 namespace PeakSentinel.Ui
 {
+    using Photon.Realtime;
     /// <summary>
     /// The drill-down behind a row in the Players tab (18.5): a player's whole life — name, look,
     /// mute and voice, cosmetics — together with every issue found about them. Built up front and

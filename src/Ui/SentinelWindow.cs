@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Photon.Pun;
-using Photon.Realtime;
 using BepInEx.Logging;
 using BepInEx.Configuration;
 using TMPro;
@@ -17,6 +16,7 @@ using PeakSentinel.Ui.Pages;
 
 namespace PeakSentinel.Ui
 {
+    using Photon.Realtime;
     /// <summary>
     /// The Sentinel panel (18.4): an overlay drawn above the game. It opens and closes on the
     /// configured toggle key and can be dragged by its title bar.
@@ -189,7 +189,7 @@ namespace PeakSentinel.Ui
             for (int index = 0; index < Tabs.Length; index++)
             {
                 int tab = index; // each button's callback keeps its own copy of the index
-                _tabImages.Add(_ui.Button(row, Tabs[tab], 0f, TabSize, () => Select(tab)).Button.image);
+                _tabImages.Add(_ui.Button(row, Tabs[tab], 0f, TabSize, () => Select(tab)).button.image);
             }
         }
 

@@ -142,7 +142,7 @@ namespace PeakSentinel.Ui
             fit.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
             _clover = factory.Icon(panel, factory.Clover, IconSize);
-            _label = factory.Label(panel, string.Empty, TextSize, Color.white, wrapped: true);
+            _label = factory.Label(panel, string.Empty, TextSize, Color.white, rich: true);
             // Lines break only at LineBreak, never by wrapping.
             _label.textWrappingMode = TextWrappingModes.NoWrap;
             _label.alignment = TextAlignmentOptions.TopRight;

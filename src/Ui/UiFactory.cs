@@ -151,14 +151,14 @@ namespace PeakSentinel.Ui
             element.offsetMax = Vector2.zero;
         }
 
-        public void Flexible(Component element, float width, float height)
+        public void Flexible(Component element, float width = 1f, float height = 0f)
         {
             LayoutElement layout = LayoutOf(element);
             layout.flexibleWidth = width;
             layout.flexibleHeight = height;
         }
 
-        public void Fixed(Component element, float width, float height)
+        public void Fixed(Component element, float width, float height = 0f)
         {
             LayoutElement layout = LayoutOf(element);
             // A width or height of 0 or less leaves that axis to the layout group.
@@ -177,7 +177,7 @@ namespace PeakSentinel.Ui
             }
         }
 
-        public TextMeshProUGUI Label(Transform parent, string text, float size, Color color, bool rich)
+        public TextMeshProUGUI Label(Transform parent, string text, float size, Color color, bool rich = true)
         {
             TextMeshProUGUI label = Element("Label", parent).gameObject.AddComponent<TextMeshProUGUI>();
             label.font = Font;
@@ -278,7 +278,7 @@ namespace PeakSentinel.Ui
             return toggle;
         }
 
-        public TMP_InputField Input(Transform parent, string placeholder, float fontSize, float width)
+        public TMP_InputField Input(Transform parent, string placeholder, float fontSize, float width = 0f)
         {
             RectTransform holder = Element("Input", parent);
             // Built inactive so the field only initialises once all its parts are assigned.
@@ -403,7 +403,7 @@ namespace PeakSentinel.Ui
 
         // A scroll window over a growing list. The caller fills the returned content
         // object; the scroll rect adopts whatever height it ends up with.
-        public (ScrollRect scroll, RectTransform content) Scroll(Transform parent, float spacing)
+        public (ScrollRect scroll, RectTransform content) Scroll(Transform parent, float spacing = 0f)
         {
             RectTransform holder = Element("Scroll", parent);
             Sliced(holder.gameObject, _sprites.Card);

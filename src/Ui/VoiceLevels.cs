@@ -1,8 +1,8 @@
-using Photon.Realtime;
 using UnityEngine;
 
 namespace PeakSentinel.Ui
 {
+    using Photon.Realtime;
     // Reads and writes the game's per-player voice volume through AudioLevels.
     public sealed class VoiceLevels
     {
