@@ -15,11 +15,15 @@ public static class SpeedrunPatches
 
     /// <summary>
     /// Both spawner kinds are patched with the same prefix, which takes a Spawner as its instance.
+    /// Harmony takes one target per patch method, so the berry bush's own SpawnItems gets a twin.
     /// </summary>
     [HarmonyPrefix]
     [HarmonyPatch(typeof(Spawner), SpawnItemsMethod)]
-    [HarmonyPatch(typeof(BerryBush), SpawnItemsMethod)]
     public static void NoteSpawner(Spawner __instance) => _spawning = __instance;
+
+    [HarmonyPrefix]
+    [HarmonyPatch(typeof(BerryBush), SpawnItemsMethod)]
+    public static void NoteBerryBush(Spawner __instance) => NoteSpawner(__instance);
 
     /// <summary>
     /// A finalizer runs even when SpawnItems throws. Without it, a failed spawn would leave a stale
@@ -27,8 +31,11 @@ public static class SpeedrunPatches
     /// </summary>
     [HarmonyFinalizer]
     [HarmonyPatch(typeof(Spawner), SpawnItemsMethod)]
-    [HarmonyPatch(typeof(BerryBush), SpawnItemsMethod)]
     public static void ForgetSpawner() => _spawning = null;
+
+    [HarmonyFinalizer]
+    [HarmonyPatch(typeof(BerryBush), SpawnItemsMethod)]
+    public static void ForgetBerryBush() => ForgetSpawner();
 
     [HarmonyPostfix]
     [HarmonyPatch(typeof(LootData), nameof(LootData.GetRandomItems))]

@@ -1,5 +1,5 @@
 // Stand-in of the game's Spawner, Luggage, BerryBush, BerryVine and GroundPlaceSpawner: the host spawns the
-// loot its pool rolls, as live items beside the spawner (SpawnItems is patched; BerryBush inherits it).
+// loot its pool rolls, as live items beside the spawner (SpawnItems is patched on Spawner and BerryBush).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Photon.Pun;
@@ -70,8 +70,11 @@ public class Luggage : Spawner
 /// <summary>A bush that grows its berries all at once.</summary>
 public class BerryBush : Spawner
 {
-    protected override List<GameObject> GetObjectsToSpawn() =>
-        LootData.GetRandomItems(spawnPool, spawnCount, canRepeatSpawns);
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override List<Item> SpawnItems()
+    {
+        return Spawn(LootData.GetRandomItems(spawnPool, spawnCount, canRepeatSpawns));
+    }
 }
 
 public class BerryVine : Spawner

@@ -1,0 +1,64 @@
+// The one shared fixture of the tests: a fresh game for each test, with the plug-in loaded the way the host program
+// loads it (Awake, the Harmony patches), driven through the host program's scenario lines and the stand-ins.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BepInEx;
+using BepInEx.Bootstrap;
+using BepInEx.Configuration;
+using Host;
+using PeakSentinel.Patches;
+using PeakSentinel.Reporting;
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PeakSentinel.Tests;
+
+public sealed class Lobby : IDisposable
+{
+    static readonly TextWriter Terminal = Console.Out;
+
+    readonly StringWriter _console = new StringWriter();
+    readonly GameObject _plugins;
+    readonly Scenario _scenario;
+
+    /// <summary>Loads the plug-in into a new root folder (kept when given, as for a restart).</summary>
+    public Lobby(string root = null)
+    {
+        GameLevel.Reset();
+        Chainloader.PluginInfos.Clear();
+        Root = root ?? Directory.CreateTempSubdirectory("peaksentinel-test-").FullName;
+        Loader.LayOut(Root);
+        Console.SetOut(_console);
+        _plugins = Loader.Load(typeof(SentinelPlugin).Assembly);
+        _scenario = new Scenario();
+    }
+
+    public string Root { get; }
+
+    /// <summary>Everything printed so far: the plug-in's log, the feed, the sends, the RPCs the game ran.</summary>
+    public string Log => _console.ToString();
+
+    public IReadOnlyList<FindingLog.Finding> Findings => SentinelHooks.Findings.Findings;
+
+    public List<string> Sent => PhotonNetwork.Outbox;
+
+    public ConfigFile Config => Chainloader.PluginInfos[SentinelPlugin.Guid].Instance.Config;
+
+    /// <summary>Plays scenario lines; a wrong line fails the test.</summary>
+    public void Run(params string[] lines) => Assert.Empty(_scenario.Run(lines));
+
+    /// <summary>Changes a setting as the window does (the entry is the one the plug-in bound).</summary>
+    public void Set<T>(string section, string key, T value) => Config.Bind(section, key, value, string.Empty).Value = value;
+
+    public void Dispose()
+    {
+        Loader.Unload(_plugins);
+        GameLevel.Reset();
+        Chainloader.PluginInfos.Clear();
+        Console.SetOut(Terminal);
+    }
+}
