@@ -1,6 +1,7 @@
 // Stand-in of the game's level as the host program and tests drive it (world part): one of each world object src
 // addresses, each with a scene view, the ground, the spawners, and the item database with its prefabs registered
-// for spawns and Resources.Load. The characters part is GameLevel.cs.
+// for spawns and Resources.Load; the host places more objects. The characters part is GameLevel.cs.
+using System;
 using System.Collections.Generic;
 using Peak;
 using Peak.Afflictions;
@@ -96,6 +97,34 @@ public static partial class GameLevel
         RunSettings.Reset();
     }
 
+    /// <summary>
+    /// One more world object with that component and a scene view, named after the type (host program: `place`); a wind
+    /// or push zone covers 20 × 10 × 20 m above the spot (the wind blowing), a waterfall's ragdolling trigger 6 × 10 × 6 m.
+    /// </summary>
+    public static Component Place(Type type, Vector3 position)
+    {
+        GameObject placed = new GameObject(type.Name);
+        placed.transform.position = position;
+        placed.AddComponent<PhotonView>().ViewID = PhotonNetwork.AllocateViewID(null);
+        Component component = placed.AddComponent(type);
+        Bounds zone = new Bounds(position + new Vector3(0f, 5f, 0f), new Vector3(20f, 10f, 20f));
+        switch (component)
+        {
+            case WindChillZone wind:
+                wind.windZoneBounds = zone;
+                wind.windActive = true;
+                break;
+            case PlayerMoveZone push:
+                push.zoneBounds = zone;
+                break;
+            case WaterfallTrigger waterfall:
+                waterfall.ragdoll = true;
+                placed.AddComponent<Collider>().bounds = new Bounds(zone.center, new Vector3(6f, 10f, 6f));
+                break;
+        }
+        return component;
+    }
+
     // A world object with its scene view.
     private static T Place<T>(string name, Vector3 position) where T : Component
     {
@@ -134,6 +163,13 @@ public static partial class GameLevel
         Prefab(database, 10, RunSettings.GRAPPLE_MODE_ITEM, Item.ItemTags.None).gameObject.AddComponent<RescueHook>();
         Prefab(database, 11, "Passport", Item.ItemTags.PreventDropOnDeath).validToSpawn = false;
         Prefab(database, 12, "Backpack", Item.ItemTags.None);
+
+        // The one item whose cooking runs an item action (a warp to a random player).
+        Item stew = Prefab(database, 13, "Warp Stew", Item.ItemTags.Consumable);
+        stew.gameObject.AddComponent<ItemCooking>().additionalCookingBehaviors = new AdditionalCookingBehavior[]
+        {
+            new CookingBehavior_RunActions { actionsToRun = new ItemAction[] { stew.gameObject.AddComponent<Action_WarpToRandomPlayer>() } },
+        };
 
         LootData.AllSpawnWeightData = new Dictionary<SpawnPool, Dictionary<ushort, int>>
         {

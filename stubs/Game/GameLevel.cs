@@ -1,5 +1,6 @@
 // Stand-in of the game's level as the host program and tests drive it (characters part): the room is opened or
-// joined, players come and go with their characters, and remote bodies move. The world part is GameLevel.World.cs.
+// joined, players come and go with their characters, remote bodies move, and items are taken in hand. The world
+// part is GameLevel.World.cs.
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Steamworks;
@@ -20,10 +21,10 @@ public static partial class GameLevel
         Spawn(PhotonNetwork.LocalPlayer);
     }
 
-    /// <summary>We join a remote host's room: the world is built, the host's character and ours spawned.</summary>
-    public static void Join(string roomName, string localNick, string hostNick)
+    /// <summary>We join a remote host's room (the host with these properties): the world is built, the host's character and ours spawned.</summary>
+    public static void Join(string roomName, string localNick, string hostNick, Hashtable hostProps = null)
     {
-        PhotonNetwork.JoinRoom(roomName, localNick, hostNick);
+        PhotonNetwork.JoinRoom(roomName, localNick, hostNick, hostProps);
         BuildWorld();
         BuildHud();
         Spawn(PhotonNetwork.MasterClient);
@@ -83,6 +84,21 @@ public static partial class GameLevel
             climbPos = new float3(position.x, position.y, position.z),
             groundPos = new float3(position.x, position.y - 1f, position.z),
         });
+    }
+
+    /// <summary>The player takes the item in hand (or none): their current item, and the item's holder.</summary>
+    public static void Hold(string nick, Item item)
+    {
+        Character character = Find(nick);
+        if (character == null)
+        {
+            return;
+        }
+        character.data.currentItem = item;
+        if (item != null)
+        {
+            item.holderCharacter = character;
+        }
     }
 
     /// <summary>Clears the world, the characters, the Steam names, the room and every object, for the next run.</summary>

@@ -1,4 +1,4 @@
-// Stand-in of Photon's Photon.Pun.PhotonNetwork, host/test part: the room in this process is opened, joined and fed from here, and our sends are read here.
+// Stand-in of Photon's Photon.Pun.PhotonNetwork, host/test part: the room in this process is opened, joined and fed from here (our own spawns too), players come and go, and our sends are read here.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,17 +34,23 @@ public static partial class PhotonNetwork
     /// <summary>Raised for each RPC the plug-in let through to a live view (the line says when no component has the method).</summary>
     public static event Action<string> Executed;
 
+    /// <summary>Raised when a remote player has joined (AddPlayer).</summary>
+    public static event Action<Photon.Realtime.Player> Entered;
+
+    /// <summary>Raised when a player has left (RemovePlayer, a kick included).</summary>
+    public static event Action<Photon.Realtime.Player> Left;
+
     /// <summary>We open the room: the local player is actor 1 and the master client.</summary>
     public static void OpenRoom(string roomName, string localNick)
     {
         Enter(new Room(roomName, NetworkingClient), new Photon.Realtime.Player(localNick, 1, true, null));
     }
 
-    /// <summary>We join a room held by a remote host (actor 1, master); we are actor 2.</summary>
-    public static void JoinRoom(string roomName, string localNick, string hostNick)
+    /// <summary>We join a room held by a remote host (actor 1, master, with these properties); we are actor 2.</summary>
+    public static void JoinRoom(string roomName, string localNick, string hostNick, Hashtable hostProps = null)
     {
         Room room = new Room(roomName, NetworkingClient);
-        room.AddPlayer(new Photon.Realtime.Player(hostNick, 1, false, null));
+        room.AddPlayer(new Photon.Realtime.Player(hostNick, 1, false, hostProps));
         room.MasterClientId = 1;
         Enter(room, new Photon.Realtime.Player(localNick, 2, true, null));
     }
@@ -55,6 +61,7 @@ public static partial class PhotonNetwork
         if (CurrentRoom == null) throw new InvalidOperationException("AddPlayer needs a room (OpenRoom or JoinRoom first).");
         Photon.Realtime.Player player = new Photon.Realtime.Player(nick, CurrentRoom.LastActorNumber + 1, false, props);
         CurrentRoom.AddPlayer(player);
+        Entered?.Invoke(player);
         return player;
     }
 
@@ -69,6 +76,7 @@ public static partial class PhotonNetwork
                 RemoveInstantiatedGO(view.gameObject, true);
         if (room.MasterClientId == player.ActorNumber)
             room.MasterClientId = room.Players.Count == 0 ? 0 : room.Players.Keys.Min();
+        Left?.Invoke(player);
     }
 
     /// <summary>Another player becomes the master client (someone takes the host); not a send of ours.</summary>
@@ -117,7 +125,18 @@ public static partial class PhotonNetwork
         return view == null ? null : view.gameObject;
     }
 
-    /// <summary>Leaves the room and clears everything: views, view ids, the outbox, the listeners of Sent and Executed, Ping and RpcList.</summary>
+    /// <summary>Our game instantiates a prefab (PUN's Instantiate): built here with a new view id of ours and sent to the others; null for an unknown prefab.</summary>
+    public static GameObject Instantiate(string prefabName, Vector3 position, object[] data)
+    {
+        if (!InRoom) return null;
+        InstantiateParameters parameters = new InstantiateParameters
+        {
+            prefabName = prefabName, position = position, data = data, creator = LocalPlayer, timestamp = ServerTimestamp,
+        };
+        return NetworkInstantiate(parameters, false, false);
+    }
+
+    /// <summary>Leaves the room and clears everything: views, view ids, the outbox, the listeners of Sent, Executed, Entered and Left, Ping and RpcList.</summary>
     public static void Reset()
     {
         Leave();
@@ -126,6 +145,8 @@ public static partial class PhotonNetwork
         NetworkingClient.Outbox.Clear();
         NetworkingClient.Sent = null;
         Executed = null;
+        Entered = null;
+        Left = null;
         Ping = 0;
         PhotonServerSettings.RpcList.Clear();
     }
