@@ -24,6 +24,7 @@ public sealed class DesyncFixer : MonoBehaviour
     private const string Everyone = "everyone";
 
     private readonly HashSet<int> _snapped = new HashSet<int>();
+    private readonly Dictionary<int, CharacterSyncData> _judged = new Dictionary<int, CharacterSyncData>();
     private SuspicionReport _report;
     private OtherSettings _other;
     private StateLedger _ledger;
@@ -98,7 +99,9 @@ public sealed class DesyncFixer : MonoBehaviour
 
     /// <summary>
     /// FixDesyncedPlayers. Every frame, so a body that flies around is back before it knocks anyone
-    /// away. Every snap is done; only the first of a stretch is reported.
+    /// away. Every snap is done; only the first of a stretch is reported. A body is judged only when
+    /// its owner's sync data is new: a warp that ran here (a bring, a flight snap-back) moves it
+    /// before their own client has answered it.
     /// </summary>
     private void Update()
     {
@@ -106,6 +109,7 @@ public sealed class DesyncFixer : MonoBehaviour
         {
             // Actor numbers belong to one room.
             _snapped.Clear();
+            _judged.Clear();
             return;
         }
 
@@ -122,6 +126,13 @@ public sealed class DesyncFixer : MonoBehaviour
             }
 
             Photon.Realtime.Player owner = character.photonView.Owner;
+            if (!character.TryGetComponent(out CharacterSyncer syncer) || !syncer.RemoteValue.IsSome
+                || _judged.TryGetValue(owner.ActorNumber, out CharacterSyncData judged) && judged.Equals(syncer.RemoteValue.Value))
+            {
+                continue;
+            }
+
+            _judged[owner.ActorNumber] = syncer.RemoteValue.Value;
             string snapped = SnapBack(character);
             if (snapped == null)
             {

@@ -15,6 +15,7 @@ public static partial class PhotonNetwork
 
     private static bool s_delivered;
     private static bool s_rpcLetThrough;
+    private static Hashtable s_receivedRpc;
 
     static PhotonNetwork() => NetworkingClient.LocalPlayer = Placeholder();
 
@@ -111,7 +112,8 @@ public static partial class PhotonNetwork
     public static bool ReceiveRpc(Photon.Realtime.Player sender, int viewId, string method, object[] args)
     {
         s_rpcLetThrough = false;
-        return ReceiveEvent(sender, 200, RpcEvent(viewId, method, args)) && s_rpcLetThrough;
+        s_receivedRpc = RpcEvent(viewId, method, args);
+        return ReceiveEvent(sender, 200, s_receivedRpc) && s_rpcLetThrough;
     }
 
     /// <summary>A remote player instantiates a prefab (event 202, sent now, with a new view id of theirs); the created object, or null when it was refused or at once removed.</summary>

@@ -84,7 +84,8 @@ public static partial class PhotonNetwork
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void ExecuteRpc(Hashtable rpcData, Photon.Realtime.Player sender)
     {
-        s_rpcLetThrough = true;
+        // Only the RPC that ReceiveRpc delivers counts, not one an audit runs here on its way (an undo to All).
+        if (rpcData == s_receivedRpc) s_rpcLetThrough = true;
         if (rpcData == null || !(rpcData[(byte)0] is int viewId)) return;
         PhotonView view = GetPhotonView(viewId);
         string methodName = rpcData[(byte)5] is byte index
