@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -11,6 +12,7 @@ using PeakSentinel.Patches;
 using PeakSentinel.Reporting;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,6 +52,16 @@ public sealed class Lobby : IDisposable
 
     /// <summary>Plays scenario lines; a wrong line fails the test.</summary>
     public void Run(params string[] lines) => Assert.Empty(_scenario.Run(lines));
+
+    /// <summary>Opens the window on that tab, as the user does.</summary>
+    public void OpenTab(string tab) => Run("key F6", "wait 0.3", "click " + tab, "wait 0.3");
+
+    /// <summary>The visible texts of the open window and the overlay, one a line.</summary>
+    public static string Screen() => string.Join("\n", EventSystem.VisibleTexts());
+
+    /// <summary>The component of the first live, active object that has one.</summary>
+    public static T Live<T>() where T : Component =>
+        EngineLoop.GameObjects.Where(live => live.activeInHierarchy).Select(live => live.GetComponent<T>()).FirstOrDefault(found => found != null);
 
     /// <summary>Changes a setting as the window does (the entry is the one the plug-in bound).</summary>
     public void Set<T>(string section, string key, T value) => Config.Bind(section, key, value, string.Empty).Value = value;

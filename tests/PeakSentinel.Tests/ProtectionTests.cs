@@ -16,7 +16,6 @@ public class ProtectionTests
 
     static string BansFile(Lobby lobby) => Path.Combine(lobby.Root, "BepInEx", "config", "PeakSentinel.bans.txt");
 
-    static string Screen() => string.Join("\n", EventSystem.VisibleTexts());
 
     /// <summary>A new root folder whose ban list already holds these lines (for a lobby started on it).</summary>
     static string RootWithBans(params string[] lines)
@@ -27,14 +26,13 @@ public class ProtectionTests
         return root;
     }
 
-    static void OpenTab(Lobby lobby, string tab) => lobby.Run("key F6", "wait 0.3", "click " + tab, "wait 0.3");
 
     [Fact]
     public void KickButtonKicksOnlyOnTheConfirmingSecondClick()
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob UserID=" + BobId);
-        OpenTab(lobby, "Players");
+        lobby.OpenTab("Players");
         lobby.Run("click Bob > Kick", "wait 0.3");
         Assert.DoesNotContain(lobby.Sent, line => line.StartsWith("Kick"));
         lobby.Run("click Bob > Confirm kick?", "wait 0.3");
@@ -47,7 +45,7 @@ public class ProtectionTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob UserID=" + BobId);
-        OpenTab(lobby, "Players");
+        lobby.OpenTab("Players");
         lobby.Run("click Bob > Ban", "wait 0.3", "click Bob > Confirm ban?", "wait 0.3");
         Assert.Matches($@"^{BobId}\tBob\t\d{{4}}-\d\d-\d\d \d\d:\d\d$", File.ReadAllText(BansFile(lobby)).TrimEnd());
         Assert.Contains("KICKED Bob (actor 2): was banned by you", lobby.Log);
@@ -73,22 +71,22 @@ public class ProtectionTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob UserID=" + BobId);
-        OpenTab(lobby, "Players");
+        lobby.OpenTab("Players");
         lobby.Run("click Bob > Ban", "click Bob > Confirm ban?", "click Bans", "wait 0.3");
-        Assert.Contains("Banned players (kicked on join while you host): 1", Screen());
-        Assert.Contains($"Bob   ({BobId})", Screen());
+        Assert.Contains("Banned players (kicked on join while you host): 1", Lobby.Screen());
+        Assert.Contains($"Bob   ({BobId})", Lobby.Screen());
 
         lobby.Run("click Copy list", "wait 0.3");
         Assert.StartsWith(BobId + "\tBob\t", GUIUtility.systemCopyBuffer);
-        Assert.Contains("Copied 1 bans to the clipboard", Screen());
+        Assert.Contains("Copied 1 bans to the clipboard", Lobby.Screen());
 
         lobby.Run("click Bob > Unban", "wait 0.3");
-        Assert.Contains("nobody is banned", Screen());
+        Assert.Contains("nobody is banned", Lobby.Screen());
         Assert.Equal(string.Empty, File.ReadAllText(BansFile(lobby)));
         Assert.Contains($"ACTION Bob: unbanned ({BobId})", lobby.Log);
 
         lobby.Run("click Add from clipboard", "wait 0.3");
-        Assert.Contains("Added 1 new bans from the clipboard", Screen());
+        Assert.Contains("Added 1 new bans from the clipboard", Lobby.Screen());
         Assert.StartsWith(BobId + "\tBob\t", File.ReadAllText(BansFile(lobby)));
     }
 
@@ -104,8 +102,8 @@ public class ProtectionTests
             "",
             "111\tAnna B\t2025-01-01 00:00"));         // a later line of the file wins
         lobby.Run("room lobby");
-        OpenTab(lobby, "Bans");
-        string screen = Screen();
+        lobby.OpenTab("Bans");
+        string screen = Lobby.Screen();
         Assert.Contains("Banned players (kicked on join while you host): 4", screen);
         Assert.Contains("Anna B   (111)\nbanned 2025-01-01 00:00", screen);
         Assert.Contains("222   (222)\nban date unknown", screen);
@@ -115,7 +113,7 @@ public class ProtectionTests
         // Windows line ends, an account already banned, the same account twice in one paste (the first wins).
         GUIUtility.systemCopyBuffer = "111\tImpostor\r\n555\tEve\t2024-02-02 02:02\r\n\r\n555\tEve again\r\n";
         lobby.Run("click Add from clipboard", "wait 0.3");
-        Assert.Contains("Added 1 new bans from the clipboard", Screen());
+        Assert.Contains("Added 1 new bans from the clipboard", Lobby.Screen());
         string[] file = File.ReadAllLines(BansFile(lobby));
         Assert.Contains("111\tAnna B\t2025-01-01 00:00", file);
         Assert.Contains("555\tEve\t2024-02-02 02:02", file);
@@ -128,13 +126,13 @@ public class ProtectionTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob UserID=" + BobId);
-        OpenTab(lobby, "Players");
+        lobby.OpenTab("Players");
         lobby.Run("click Bob > Mute", "wait 0.3",
             "rpc Bob Bob RPCA_PassOut", "event Bob 7 1", "click Bob #2", "wait 0.3");
         Assert.Contains("[dropped] rpc RPCA_PassOut from Bob", lobby.Log);
         Assert.Contains("[dropped] event 7 from Bob", lobby.Log);
         Assert.False(GameLevel.Find("Bob").data.passedOut);
-        Assert.Contains("· muted, 2 packets ignored", Screen());
+        Assert.Contains("· muted, 2 packets ignored", Lobby.Screen());
 
         lobby.Run("click Unmute", "wait 0.3");
         Assert.True(GameLevel.Find("Bob").data.passedOut);
@@ -194,7 +192,7 @@ public class ProtectionTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob UserID=" + BobId);
-        OpenTab(lobby, "Players");
+        lobby.OpenTab("Players");
         lobby.Run("click Bob > Bring to me");
         Assert.DoesNotContain(lobby.Sent, line => line.Contains("WarpPlayerRPC"));
         lobby.Run("click Bob > Confirm bring?");
@@ -207,7 +205,7 @@ public class ProtectionTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob UserID=" + BobId);
-        OpenTab(lobby, "Players");
+        lobby.OpenTab("Players");
         lobby.Run("click Bob #2", "wait 0.3", "click Trust this player", "wait 0.3", "rpc Bob Me RPCA_Die");
         Assert.Contains("ACTION Bob: trusted: Sentinel does not block, undo or kick anything they do", lobby.Log);
         Assert.Contains("notice Bob (actor 2): killed Me (trusted by you, allowed)", lobby.Log);

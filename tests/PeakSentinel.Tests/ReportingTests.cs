@@ -17,7 +17,6 @@ public class ReportingTests
     const string EndGame = "rpc Bob Me RPCEndGame";
     const string Fog = "rpc Bob OrbFogHandler RPCA_SyncFog 5.0 true";
 
-    static string Screen() => string.Join("\n", EventSystem.VisibleTexts());
 
     static int FeedLines(Lobby lobby, string who) =>
         lobby.Log.Split('\n').Count(line => line.StartsWith("[feed]") && line.Contains(">" + who + "<"));
@@ -51,7 +50,7 @@ public class ReportingTests
         Assert.Contains("FIX fix: put the fog back (after: Bob blocked: moved the fog)", lobby.Log);
         Assert.Contains("<color=#FFD060>Me</color> <color=#70DC70>fix: put the fog back</color>", lobby.Log);
         Assert.Contains("Fixed", EventSystem.VisibleTexts());
-        Assert.Contains("Me: fix: put the fog back", Screen());
+        Assert.Contains("Me: fix: put the fog back", Lobby.Screen());
     }
 
     [Fact]
@@ -111,8 +110,8 @@ public class ReportingTests
         Assert.Equal(120, lobby.Config.Bind("Manager", "MaxLogEntries", 0, string.Empty).Value);
 
         lobby.Run("type \"Search nick or text...\" carl", "wait 0.3");
-        Assert.Contains("Carl:  blocked: forced the game to end", Screen());
-        Assert.DoesNotContain("Bob:", Screen());
+        Assert.Contains("Carl:  blocked: forced the game to end", Lobby.Screen());
+        Assert.DoesNotContain("Bob:", Lobby.Screen());
 
         lobby.Run("click Export", "wait 0.3");
         string saved = EventSystem.VisibleTexts().Single(text => text.StartsWith("Saved: "));
@@ -135,7 +134,7 @@ public class ReportingTests
         Assert.Equal(new[] { ("Bob", 2), ("Carl", 1), ("Bob", 1), ("Bob", 1) }, lobby.Findings.Select(f => (f.Name, f.Repeats)));
         Assert.Equal("breaks host-only game events, 4 blocked", SentinelHooks.Findings.ProblemsOf(2));
         lobby.Run("key F6", "wait 0.3");
-        Assert.Matches(@"Bob:  blocked: forced the game to end  ×2 \(last \d\d:\d\d:\d\d\)", Screen());
+        Assert.Matches(@"Bob:  blocked: forced the game to end  ×2 \(last \d\d:\d\d:\d\d\)", Lobby.Screen());
 
         lobby.Run("repeat 16 " + Fog, EndGame);
         Assert.Equal((20, 3), (lobby.Findings.Count, lobby.Findings[0].Repeats));

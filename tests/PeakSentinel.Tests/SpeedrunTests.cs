@@ -107,8 +107,8 @@ public class SpeedrunTests
         lobby.Set("Speedrun", "TrackLuck", true);
         lobby.Run("room lobby", "call RunManager StartRun", "call Luggage OpenLuggageRPC", "call BerryBush SpawnItems");
 
-        OpenSpeedrunTab(lobby);
-        string page = Screen();
+        lobby.OpenTab("Speedrun");
+        string page = Lobby.Screen();
         Assert.Contains("1 chests, 3 items", page);
         Assert.Equal(3, page.Split('\n').Count(line => line.Trim().StartsWith("Luggage: ")));
         Assert.Contains("Map items this run (berries and spawned items): 1 in ", page);
@@ -120,12 +120,12 @@ public class SpeedrunTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby");
-        OpenSpeedrunTab(lobby);
+        lobby.OpenTab("Speedrun");
         lobby.Run("click Loot luck", "click Glitched", "call Luggage OpenLuggageRPC", "wait 0.3");
-        Assert.Contains("1 chests, 3 items", Screen());
+        Assert.Contains("1 chests, 3 items", Lobby.Screen());
 
         lobby.Run("click Reset run", "wait 0.3");
-        string page = Screen();
+        string page = Lobby.Screen();
         Assert.Contains("0 chests, 0 items", page);
         Assert.Contains("No chests opened in this run yet.", page);
         Assert.Contains("Glitched: flight and speed checks on yourself are off", page);
@@ -184,12 +184,12 @@ public class SpeedrunTests
         lobby.Run("room lobby", "wait 1.1");
         lobby.Set("Speedrun", "Category", RunCategory.Glitched);
         lobby.Run("wait 1.1");
-        OpenSpeedrunTab(lobby);
+        lobby.OpenTab("Speedrun");
         lobby.Run("click Export run report", "wait 0.3");
 
         string runId = RunId(lobby);
         string path = Directory.GetFiles(Path.Combine(lobby.Root, "BepInEx"), "PeakSentinel-run-*-" + runId + ".txt").Single();
-        Assert.Contains("Saved " + path, Screen());
+        Assert.Contains("Saved " + path, Lobby.Screen());
         string report = File.ReadAllText(path);
         Assert.Contains("Category preset: Glitched. ", report);
         Assert.Contains($"Attempt 1 of the day, run ID {runId}, journal ", report);
@@ -202,10 +202,10 @@ public class SpeedrunTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby");
-        OpenSpeedrunTab(lobby);
+        lobby.OpenTab("Speedrun");
         Paths.BepInExRootPath = Path.Combine(lobby.Root, "missing");
         lobby.Run("click Export run report", "wait 0.3");
-        Assert.Contains("Could not save the report: ", Screen());
+        Assert.Contains("Could not save the report: ", Lobby.Screen());
     }
 
     [Fact]
@@ -353,7 +353,5 @@ public class SpeedrunTests
         return -1;
     }
 
-    static void OpenSpeedrunTab(Lobby lobby) => lobby.Run("key F6", "wait 0.3", "click Speedrun", "wait 0.3");
 
-    static string Screen() => string.Join("\n", EventSystem.VisibleTexts());
 }

@@ -21,7 +21,6 @@ public class WindowTests
 
     static string Screen() => string.Join("\n", EventSystem.VisibleTexts().Select(text => Regex.Replace(text, " +", " ")));
 
-    static T Live<T>() where T : Component => EngineLoop.GameObjects.Select(gameObject => gameObject.GetComponent<T>()).Single(found => found != null);
 
     static bool Setting(Lobby lobby, string section, string key) => lobby.Config.Bind(section, key, false, string.Empty).Value;
 
@@ -37,7 +36,7 @@ public class WindowTests
         lobby.Run("room lobby", "key F6", "wait 0.3");
         Assert.Equal(new[] { "Peak Sentinel 1.1.6", "Lobby protected: you are the host", "Window key: F6", "Log", "Items", "Cheats", "Other", "Players", "Bans", "Speedrun" },
             EventSystem.VisibleTexts().Take(10));
-        GUIManager game = Live<GUIManager>();
+        GUIManager game = Lobby.Live<GUIManager>();
         Assert.True(game.windowShowingCursor && game.windowBlockingInput);
 
         lobby.Run("click Players", "wait 0.3");
@@ -47,7 +46,7 @@ public class WindowTests
         RectTransform panel = EngineLoop.GameObjects.Select(gameObject => gameObject.transform as RectTransform)
             .Single(rect => rect != null && rect.sizeDelta.Equals(new Vector2(1100f, 900f)));
         Vector2 before = panel.anchoredPosition;
-        Live<DragHandle>().OnDrag(new PointerEventData(EventSystem.current) { delta = new Vector2(30f, -20f) });
+        Lobby.Live<DragHandle>().OnDrag(new PointerEventData(EventSystem.current) { delta = new Vector2(30f, -20f) });
         Assert.Equal(before + new Vector2(30f, -20f), panel.anchoredPosition);
 
         lobby.Run("key F6", "wait 0.1");
@@ -138,7 +137,7 @@ public class WindowTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", Bob, "place PlayerUI 0 0 0", "call PlayerUI Initialize Bob", "wait 0.1");
-        PlayerUI row = Live<PlayerUI>();
+        PlayerUI row = Lobby.Live<PlayerUI>();
         Assert.Equal(string.Empty, Badge(row));
         lobby.Run("rpc Bob Me RPCEndGame", "wait 0.1");
         Assert.Equal("!", Badge(row));

@@ -52,7 +52,7 @@ public class WorldAuditTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob", "player Carol");
-        Live<Rope>().GetComponent<PhotonView>().Owner = GameLevel.Find("Bob").photonView.Owner;
+        Lobby.Live<Rope>().GetComponent<PhotonView>().Owner = GameLevel.Find("Bob").photonView.Owner;
         lobby.Run("rpc Bob Rope Detach_Rpc");
         AssertJudged(lobby, "Bob", null);
         lobby.Run("rpc Carol Rope Detach_Rpc");
@@ -92,7 +92,7 @@ public class WorldAuditTests
     {
         using var lobby = new Lobby();
         lobby.Run("room lobby", "player Bob", "player Carol", "place Skelleton 10 1 0", "call Skelleton SpawnFrom Carol");
-        Live<Skelleton>().gameObject.AddComponent<Collider>().bounds = new Bounds(new Vector3(10f, 1f, 0f), Vector3.one);
+        Lobby.Live<Skelleton>().gameObject.AddComponent<Collider>().bounds = new Bounds(new Vector3(10f, 1f, 0f), Vector3.one);
         Singleton<MapHandler>.Instance.currentSegment = segment;
         lobby.Run(script.Split('|'));
         AssertJudged(lobby, sender, refused);
@@ -151,7 +151,7 @@ public class WorldAuditTests
         lobby.Run("room lobby", "player Bob", "player Carol", "place TiedBalloon 0 0 0", "rpc Bob TiedBalloon RPC_Init id:Carol 0 1", "wait 0.1");
         Assert.Contains("RECOVERED Bob (actor 2): tied a balloon onto Carol, removed the balloon for everyone", lobby.Log);
         Assert.Contains(lobby.Sent, line => line.StartsWith("RaiseEvent 204 to Others"));
-        Assert.Null(Live<TiedBalloon>());
+        Assert.Null(Lobby.Live<TiedBalloon>());
     }
 
     [Theory]
@@ -169,8 +169,6 @@ public class WorldAuditTests
         AssertJudged(lobby, "Bob", refused, ranAnyway || refused == null);
     }
 
-    static T Live<T>() where T : Component =>
-        EngineLoop.GameObjects.Where(live => live.activeInHierarchy).Select(live => live.GetComponent<T>()).FirstOrDefault(found => found != null);
 
     // Refused: a finding of the sender holds that text and (unless ran) the game did not run the sender's last RPC.
     // Let through (null): no finding of the sender and the game ran it.
