@@ -153,7 +153,7 @@ public sealed class PlayerListView
 
         TextMeshProUGUI moved = _ui.Label(column, string.Empty, LineSize, UiPalette.Clean, true);
         // The row keeps its text fields so ShowRows can update them without rebuilding.
-        _rowViews[actor] = new PlayerRow(name, face, problems, moved, ping);
+        _rowViews[actor] = new PlayerRow(name, face, moved, problems, ping);
     }
 
     private void ShowRows()

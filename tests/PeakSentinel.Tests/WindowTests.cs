@@ -120,8 +120,8 @@ public class WindowTests
         lobby.Run("room lobby", Bob + " PlatformFamily=PlayStation peaksentinel.version=1.1.6", "rpc Bob Me RPCEndGame",
             "key F6", "wait 0.3", "click Players", "wait 0.3");
         string page = Screen();
-        foreach (string text in new[] { "Me (you) [host] #1", "Bob #2", "alive", "breaks host-only game events, 1 blocked", "PlayStation", "ping —", "Kick", "Ban" })
-            Assert.Contains(text, page);
+        Assert.Contains("Me (you) [host] #1\nno issues\nping 0 ms\nResync\nalive\n", page);
+        Assert.Contains("Bob #2\nbreaks host-only game events, 1 blocked\nPlayStation\nping —\nResync\nMute\nBring to me\nKick\nBan\nalive", page);
 
         lobby.Run("click Bob #2", "wait 0.3", "slide Voice volume 0.25", "click Trust this player", "wait 0.3");
         page = Screen();
