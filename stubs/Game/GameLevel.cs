@@ -63,9 +63,9 @@ public static partial class GameLevel
 
     /// <summary>
     /// The player's body moves there, standing 1 m above the ground: a remote one through its syncer, as its data
-    /// arrives; ours directly.
+    /// arrives with that hold count; ours directly.
     /// </summary>
-    public static void Move(string nick, Vector3 position)
+    public static void Move(string nick, Vector3 position, int holdCount = 0)
     {
         Character character = Find(nick);
         if (character == null)
@@ -83,6 +83,7 @@ public static partial class GameLevel
             hipLocation = new float3(position.x, position.y, position.z),
             climbPos = new float3(position.x, position.y, position.z),
             groundPos = new float3(position.x, position.y - 1f, position.z),
+            holdCount = holdCount,
         });
     }
 
@@ -113,7 +114,8 @@ public static partial class GameLevel
         EngineLoop.Reset();
     }
 
-    // The game's character of a player: its view, body, inventory; the first one of ours is the local character.
+    // The game's character of a player: its view, body (with a 1 × 2 × 1 m collider around it), inventory; the first
+    // one of ours is the local character.
     private static Character Spawn(Photon.Realtime.Player owner)
     {
         Vector3 position = new Vector3(owner.ActorNumber, 1f, 0f);
@@ -128,6 +130,7 @@ public static partial class GameLevel
         character.refs.afflictions = body.AddComponent<CharacterAfflictions>();
         character.refs.movement = body.AddComponent<CharacterMovement>();
         character.refs.hip.Rig = body.AddComponent<Rigidbody>();
+        body.AddComponent<Collider>().bounds = new Bounds(position, new Vector3(1f, 2f, 1f));
         body.AddComponent<CharacterAnimations>();
         body.AddComponent<CharacterSyncer>();
         character.player = body.AddComponent<Player>();

@@ -130,7 +130,8 @@ public sealed class Scenario
                 PhotonNetwork.ReceiveEvent(PlayerOf(line[1]), (byte)Fit(line[2], typeof(byte)), Content(line, 3)),
                 "event " + line[2] + " from " + line[1])),
             ["spawn"] = ("spawn NAME PREFAB [at (X,Y,Z)] [ARG ...]", 2, Any, Spawn),
-            ["move"] = ("move NAME X Y Z", 4, 4, line => GameLevel.Move(WithCharacter(line[1]), Position(line, 2))),
+            ["move"] = ("move NAME X Y Z [HOLDCOUNT]", 4, 5, line => GameLevel.Move(WithCharacter(line[1]), Position(line, 2),
+                line.Count > 5 ? (int)Fit(line[5], typeof(int)) : 0)),
             ["state"] = ("state NAME FIELD VALUE", 3, 3, State),
             ["place"] = ("place TYPE X Y Z", 4, 4, line => GameLevel.Place(ComponentType(line[1]), Position(line, 2))),
             ["call"] = ("call TYPE METHOD [ARG|out ...]", 2, Any, Call),
@@ -195,13 +196,20 @@ public sealed class Scenario
             : $"[spawn] {line[2]} of {creator} is view {built.GetComponent<PhotonView>().ViewID}");
     }
 
-    // state NAME FIELD VALUE: a field of the character's CharacterData, the value read as the field's type.
+    // state NAME FIELD VALUE: a field of the character's CharacterData, else of its CharacterMovement, the value read as
+    // the field's type.
     static void State(Line line)
     {
-        CharacterData data = CharacterOf(line[1]).data;
-        FieldInfo field = typeof(CharacterData).GetField(line[2], BindingFlags.Instance | BindingFlags.Public)
-            ?? throw new ArgumentException($"CharacterData has no field '{line[2]}'");
-        field.SetValue(data, Fit(line[3], field.FieldType));
+        Character character = CharacterOf(line[1]);
+        object target = character.data;
+        FieldInfo field = typeof(CharacterData).GetField(line[2], BindingFlags.Instance | BindingFlags.Public);
+        if (field == null)
+        {
+            target = character.refs.movement;
+            field = typeof(CharacterMovement).GetField(line[2], BindingFlags.Instance | BindingFlags.Public)
+                ?? throw new ArgumentException($"neither CharacterData nor CharacterMovement has a field '{line[2]}'");
+        }
+        field.SetValue(target, Fit(line[3], field.FieldType));
     }
 
     // call TYPE METHOD [ARG ...]: the method on the first live object with the component, or a static one; each word

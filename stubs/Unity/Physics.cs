@@ -1,5 +1,6 @@
 // Stand-in of Unity's physics queries (UnityEngine.Physics, Collider, Rigidbody, RaycastHit): they answer
-// from the bounds and layers (GameObject.layer against the int layer mask) of the active, enabled colliders.
+// from the bounds (which move with their objects) and layers (GameObject.layer against the int layer mask) of the
+// active, enabled colliders.
 using System;
 using System.Collections.Generic;
 
@@ -9,8 +10,19 @@ public class Collider : Component
 {
     public bool enabled { get; set; } = true;
 
-    /// <summary>The world-space box the queries test; set by whoever builds the scene.</summary>
-    public Bounds bounds { get; set; }
+    // The box's centre relative to the object's position, and its size.
+    Vector3 _offset, _size;
+
+    /// <summary>The world-space box the queries test; set by whoever builds the scene, it moves with its object.</summary>
+    public Bounds bounds
+    {
+        get => new Bounds(transform.position + _offset, _size);
+        set
+        {
+            _offset = value.center - transform.position;
+            _size = value.size;
+        }
+    }
 }
 
 public class Rigidbody : Component
