@@ -71,6 +71,7 @@ public class FlightTests
     [InlineData("move Bob 200 5 0;wait 4")] // anti-gravity sphere
     [InlineData("place WindChillZone -100 0 0;move Bob -100 5 0;wait 4")]
     [InlineData("move Bob 0 5 -200;wait 4")] // push zone
+    [InlineData("move Bob -200 5 -200;wait 4")] // in the waterfall
     [InlineData("move Bob 50 1 0;call ScoutCannon RPCA_LaunchTarget id:Bob;move Bob 50 10 0;wait 4")]
     [InlineData("move Bob 200 1 200;wait 0.1;rpc Carl Bob RPCA_Fall 5.0")] // held by the fly trap
     [InlineData("move Bob 0 1000 3;wait 0.1;rpc Bob Bob RPCEndGame")] // beside the peak's portal
