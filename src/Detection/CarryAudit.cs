@@ -13,7 +13,7 @@ namespace PeakSentinel.Detection;
 /// </summary>
 public sealed class CarryAudit : IRpcAudit
 {
-    private const float CarryReach = 6f;
+    internal const float CarryReach = 6f;
     private const float PiggybackReach = 3f;
 
     private readonly VictimGuard _guard;

@@ -1,3 +1,4 @@
+using PeakSentinel.Detection;
 using Photon.Pun;
 using UnityEngine;
 
@@ -9,9 +10,6 @@ namespace PeakSentinel.Protection;
 /// </summary>
 public sealed class CarryReset
 {
-    /// <summary>CarryAudit's reach: farther apart than this, nobody carries anybody.</summary>
-    private const float CarryReach = 6f;
-
     /// <summary>
     /// Returns true when the carry was dropped. The game's own drop runs here only: an RPC aimed at
     /// the local player is executed locally and sent to nobody.
@@ -19,7 +17,8 @@ public sealed class CarryReset
     public bool Release(Character body, Vector3 bodyAt, Vector3 carrierAt)
     {
         Character carrier = body.data.carrier;
-        if (carrier == null || (carrierAt - bodyAt).sqrMagnitude <= CarryReach * CarryReach)
+        // CarryAudit's reach: farther apart than this, nobody carries anybody.
+        if (carrier == null || (carrierAt - bodyAt).sqrMagnitude <= CarryAudit.CarryReach * CarryAudit.CarryReach)
         {
             return false;
         }
