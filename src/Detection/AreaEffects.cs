@@ -23,6 +23,7 @@ namespace PeakSentinel.Detection
         private const string DaggerSource = "a ritual dagger sacrifice (buffs everyone)";
         private const string RadiatingSource = "a player radiating stamina nearby";
         private const string AmuletSource = "a stamina amulet nearby";
+        private const string MassSource = "a mass affliction nearby";
 
         /// <summary>the dagger's buff reaches everyone</summary>
         private const float Everywhere = float.PositiveInfinity;
@@ -58,7 +59,7 @@ namespace PeakSentinel.Detection
                 // (Vector3 position, float radius, ...)
                 if (call.Argument(0) is Vector3 origin && call.Argument(1) is float radius)
                 {
-                    Remember(origin, radius, AmuletSource);
+                    Remember(origin, radius, MassSource);
                 }
             }
             else if (call.Method == DaggerBuff && call.Component<RitualDaggerFeedBehavior>() != null)

@@ -14,7 +14,9 @@ public sealed class DelayedCalls : MonoBehaviour
     {
         if (_calls.Count == 0) return;
         // Due keys are collected first, because removing from a dictionary while enumerating it
-        // throws.
+        // throws. The list is cleared before, not after, so a call that throws leaves no key
+        // behind that is already gone.
+        _due.Clear();
         foreach (var entry in _calls)
             if (Time.unscaledTime >= entry.Value.Due) _due.Add(entry.Key);
         foreach (var key in _due)
@@ -25,7 +27,6 @@ public sealed class DelayedCalls : MonoBehaviour
             // again.
             call();
         }
-        _due.Clear();
     }
 
     /// <summary>

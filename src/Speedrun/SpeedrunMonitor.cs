@@ -164,6 +164,12 @@ namespace PeakSentinel.Speedrun
 		/// <summary>Records every chest rolled this attempt exactly once.</summary>
 		private void JournalChests()
 		{
+			// Draws rolled while the attempt waits for the local character are journaled once it
+			// starts, under it.
+			if (_attemptPending)
+			{
+				return;
+			}
 			var draws = _ledger.Run.Draws;
 			// A shorter draw list means the ledger started over, so journaling restarts at its
 			// first draw.

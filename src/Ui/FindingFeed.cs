@@ -173,8 +173,17 @@ public sealed class FindingFeed
         // Stripping the tags keeps names and text inside their noparse wrap. Only the time, the
         // shield sprite and the repeats stay rich text.
         return RichText.Paint(
-            $"[{finding.Time.ToString(TimeFormat)}] <noparse>{NoParse.Replace(name, string.Empty)}</noparse>{mark}<noparse>{NoParse.Replace(finding.Text, string.Empty)}</noparse>{repeats}",
+            $"[{finding.Time.ToString(TimeFormat)}] <noparse>{WithoutNoParse(name)}</noparse>{mark}<noparse>{WithoutNoParse(finding.Text)}</noparse>{repeats}",
             ColorOf(finding.Kind));
+    }
+
+    // Stripped again until none is left, since removing one tag can join the text around it into
+    // another.
+    private static string WithoutNoParse(string text)
+    {
+        string stripped;
+        while ((stripped = NoParse.Replace(text, string.Empty)) != text) text = stripped;
+        return text;
     }
 
     private bool Matches(FindingLog.Finding finding, string search)

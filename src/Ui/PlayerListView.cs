@@ -144,7 +144,7 @@ public sealed class PlayerListView
         }
         AddPlatform(status, PlayerPlatforms.FamilyOf(player));
         TextMeshProUGUI ping = _ui.Label(top, string.Empty, PingSize, UiPalette.Notice, true);
-        ping.alignment = TextAlignmentOptions.Right | TextAlignmentOptions.Top;
+        ping.alignment = TextAlignmentOptions.TopRight;
         ping.textWrappingMode = TextWrappingModes.NoWrap;
 
         RectTransform buttons = _ui.Row(column, 8f);

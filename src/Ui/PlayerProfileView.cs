@@ -123,6 +123,9 @@ namespace PeakSentinel.Ui
             Actor = actor;
             _title = name;
             _feed.Actor = actor;
+            // Starts from the placeholder, so the last profile's picture never shows for this one.
+            _avatar.sprite = _ui.Sprites.Box;
+            _avatar.rectTransform.localScale = Vector3.one;
             _root.SetActive(true);
             Refresh();
         }

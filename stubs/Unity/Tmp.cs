@@ -9,8 +9,6 @@ namespace TMPro;
 
 public enum TextAlignmentOptions
 {
-    Right = 4,
-    Top = 256,
     TopRight = 260,
     Center = 514,
     MidlineLeft = 4097,

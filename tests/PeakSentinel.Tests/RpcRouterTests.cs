@@ -101,4 +101,14 @@ public class RpcRouterTests
         // A hit left standing carries the undo as its Fix button.
         Assert.Equal(applied, lobby.Findings.Last().Repair != null);
     }
+
+    [Fact]
+    public void ADelayedCallThatThrowsDoesNotStopTheLaterResync()
+    {
+        using var lobby = new Lobby();
+        lobby.Run("room lobby", "player Bob");
+        Lobby.Live<DelayedCalls>().After(7, 0f, () => throw new InvalidOperationException("its object is gone"));
+        lobby.Run("wait 0.1", "rpc Bob Me RPCA_PassOut", "wait 0.6");
+        Assert.Contains("RPC RPCA_SetCrouch on view 1001 to Others: False", lobby.Sent);
+    }
 }

@@ -147,6 +147,14 @@ public class SpeedrunTests
         Assert.Equal(new[] { "START", "CHEST", "CHEST", "CHEST", "ALERT" }, kinds);
         // The alert line without its tab and 16-digit hash.
         Assert.EndsWith("\tALERT\tcategory changed from NMG to Any% during the attempt", Journal(lobby)[4][..^17]);
+
+        // A new run's chests opened before my character is there are journaled once, under its attempt.
+        Character me = Character.localCharacter;
+        Character.localCharacter = null;
+        lobby.Run("place RunManager 0 0 0", "call RunManager StartRun", "repeat 2 call Luggage OpenLuggageRPC", "wait 1.1");
+        Character.localCharacter = me;
+        lobby.Run("wait 1.1");
+        Assert.Equal(new[] { "START", "CHEST", "CHEST", "CHEST", "ALERT", "START", "CHEST", "CHEST", "CHEST", "CHEST", "CHEST", "CHEST" }, Journal(lobby).Select(line => line.Split('\t')[1]));
     }
 
     [Fact]

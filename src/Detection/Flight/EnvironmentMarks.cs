@@ -23,9 +23,11 @@ public sealed class EnvironmentMarks
     {
         if (character != null)
         {
-            // A new mark replaces any earlier one for the same character, even if the earlier one
-            // would have lasted longer.
-            _marks[character] = (Time.time + seconds, cause);
+            // A new mark replaces an earlier one for the same character, unless the earlier one
+            // lasts longer.
+            float until = Time.time + seconds;
+            if (!_marks.TryGetValue(character, out (float Until, string Cause) mark) || mark.Until < until)
+                _marks[character] = (until, cause);
         }
     }
 
