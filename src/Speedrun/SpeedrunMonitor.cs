@@ -76,7 +76,7 @@ namespace PeakSentinel.Speedrun
 			Journal = journal;
 			_flight = flight;
 			_stamina = stamina;
-			Integrity = new IntegrityScan("peaksentinel");
+			Integrity = new IntegrityScan(SentinelPlugin.Guid);
 		}
 
 		private void Update()
