@@ -72,13 +72,13 @@ namespace PeakSentinel.Protection
         /// <summary>Puts the difference back: a status rising past the guard's own snapshot, falling is left.</summary>
         private bool Restore(Character victim, float[] before)
         {
-            float[] delta = victim.refs.afflictions.currentStatuses;
-            float[] changes = new float[delta.Length];
+            float[] current = victim.refs.afflictions.currentStatuses;
+            float[] changes = new float[current.Length];
             bool any = false;
             // The loop stops at the shorter of the two arrays.
-            for (int status = 0; status < delta.Length && status < before.Length; status++)
+            for (int status = 0; status < current.Length && status < before.Length; status++)
             {
-                float rise = delta[status] - before[status];
+                float rise = current[status] - before[status];
                 if (rise > Tolerance)
                 {
                     // A status at 0.10 in the snapshot and 0.40 now rises 0.30, so -0.30 is sent,
