@@ -99,7 +99,7 @@ namespace PeakSentinel.Protection
             // Stamped before sending, so the five-second retry clock starts now. IsKicking stays
             // true from the first attempt until the player is gone.
             _kickedAt[player.ActorNumber] = Time.unscaledTime;
-            if (PlayerHandler.TryGetPlayer(player.ActorNumber, out Player info))
+            if (PlayerHandler.TryGetPlayer(player.ActorNumber, out _))
             {
                 PlayerHandler.Kick(player.ActorNumber);
                 return;
