@@ -58,8 +58,8 @@ public sealed class DebugTrace : IDisposable
     {
         // The note is added only when we are a client and the creator is the host. On the host
         // itself, the name shown is the real creator.
-        var nested = creator != null && creator.IsMasterClient && !PhotonNetwork.IsMasterClient ? ThroughHostNote : string.Empty;
-        Write($"INSTANTIATE {prefab} by {Describe(creator)}{nested} at {position}");
+        var hostNote = creator != null && creator.IsMasterClient && !PhotonNetwork.IsMasterClient ? ThroughHostNote : string.Empty;
+        Write($"INSTANTIATE {prefab} by {Describe(creator)}{hostNote} at {position}");
     }
 
     public void Flight(Player player, string numbers) => Write($"FLIGHT {Describe(player)}: {numbers}");

@@ -139,13 +139,13 @@ public sealed class FindingLog
         // Walks at most the 20 newest entries. With 25 findings, that means indices 24 down to 5.
         for (var i = _findings.Count - 1; i >= 0 && i >= _findings.Count - RepeatLookback; i--)
         {
-            var reason = _findings[i];
-            if (reason.Repair != null) continue;
-            if (reason.Actor != actor || reason.Kind != kind || reason.Category != category) continue;
-            if (reason.Text != text) continue;
+            var finding = _findings[i];
+            if (finding.Repair != null) continue;
+            if (finding.Actor != actor || finding.Kind != kind || finding.Category != category) continue;
+            if (finding.Text != text) continue;
             // Measured from the last occurrence, not the first.
-            if ((now - reason.LastSeen).TotalSeconds > RepeatSeconds) continue;
-            return reason;
+            if ((now - finding.LastSeen).TotalSeconds > RepeatSeconds) continue;
+            return finding;
         }
         return null;
     }
