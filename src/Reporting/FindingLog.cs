@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using BepInEx.Configuration;
+using PeakSentinel.Settings;
 using UnityEngine;
 
 namespace PeakSentinel.Reporting;
@@ -83,7 +84,7 @@ public sealed class FindingLog
     {
         // For example, 10 becomes 50 and 9000 becomes 5000. Lowering the capacity drops the oldest
         // findings at once.
-        _capacity.Value = Mathf.Clamp(capacity, 50, 5000);
+        _capacity.Value = Mathf.Clamp(capacity, ManagerSettings.MinLogEntries, ManagerSettings.MaxLogEntries);
         Trim();
         Version++;
     }
