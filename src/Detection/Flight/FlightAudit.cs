@@ -69,9 +69,6 @@ public sealed class FlightAudit : MonoBehaviour
         _groundMask = HelperFunctions.GetMask(HelperFunctions.LayerType.TerrainMap);
     }
 
-    // ------------------------------------------------------------------
-    // 1. Sampling
-    // ------------------------------------------------------------------
     private void Update()
     {
         if (!_detection.Flight.Value || Time.time < _nextSample)

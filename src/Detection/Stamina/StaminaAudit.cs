@@ -75,9 +75,6 @@ public sealed class StaminaAudit : MonoBehaviour
         _settings = settings;
     }
 
-    // ------------------------------------------------------------------
-    // 1. Reading the numbers
-    // ------------------------------------------------------------------
     private void Update()
     {
         // Samples are taken at most every SampleSeconds, and UnspentFor adds that same step per
@@ -153,9 +150,6 @@ public sealed class StaminaAudit : MonoBehaviour
             $"stamina does not go down: {effort} for {track.UnspentFor:F1} s at stamina {stamina:F2}");
     }
 
-    // ------------------------------------------------------------------
-    // 2. Who is exerting themselves
-    // ------------------------------------------------------------------
     private string EffortOf(Character character)
     {
         CharacterData data = character.data;
