@@ -84,13 +84,13 @@ namespace PeakSentinel.Detection
             foreach (var poison in item.GetComponents<Action_InflictPoison>())
             {
                 if (!poison.isActiveAndEnabled) continue;
-                Expect(consumer, item, CharacterAfflictions.STATUSTYPE.Poison, poison.delay + 2f);
+                Expect(consumer, item, CharacterAfflictions.STATUSTYPE.Poison, poison.delay + SyncSeconds);
             }
             foreach (var change in item.GetComponents<Action_ModifyStatus>())
             {
                 // Only raises are expected to show. Lowering or zero changes are skipped.
                 if (!change.isActiveAndEnabled || change.changeAmount <= 0f) continue;
-                Expect(consumer, item, change.statusType, 2f);
+                Expect(consumer, item, change.statusType, SyncSeconds);
             }
             return true;
         }
