@@ -52,13 +52,13 @@ public sealed class CarryAudit : IRpcAudit
         if (target.data.dead) return "while they were dead";
 
         // Squared distance, so the reaches are squared too: 3 becomes 9 and 6 becomes 36.
-        var reach = (carrier.Center - target.Center).sqrMagnitude;
+        var distanceSqr = (carrier.Center - target.Center).sqrMagnitude;
         // A conscious target must be within the shorter piggyback reach. A passed-out one may be
         // up to the full carry reach checked below.
-        if (!target.data.fullyPassedOut && reach > PiggybackReach * PiggybackReach) return "while they were conscious and not next to them";
+        if (!target.data.fullyPassedOut && distanceSqr > PiggybackReach * PiggybackReach) return "while they were conscious and not next to them";
 
         if (target.data.carrier != null && target.data.carrier != carrier) return "out of someone else's arms";
-        if (reach > CarryReach * CarryReach) return "from far away";
+        if (distanceSqr > CarryReach * CarryReach) return "from far away";
 
         return null;
     }

@@ -67,9 +67,9 @@ namespace PeakSentinel.Detection
                 : "revived " + PlayerNames.Name(call.Owner)
                   + " with no source (no statue, effigy, Book of Bones or skeleton)";
             // Which block setting applies depends on whose revive it is.
-            var mine = target.IsLocal ? _detection.BlockRevivesOfMe.Value
+            var block = target.IsLocal ? _detection.BlockRevivesOfMe.Value
                                       : _detection.BlockHostOnlyEvents.Value;
-            return _guard.Refuse(call.Sender, target, FindingCategory.Cheats, Tag, action, mine);
+            return _guard.Refuse(call.Sender, target, FindingCategory.Cheats, Tag, action, block);
         }
 
         /// True when a revive would have come from somewhere legitimate, so it is

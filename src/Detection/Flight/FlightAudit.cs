@@ -122,10 +122,10 @@ public sealed class FlightAudit : MonoBehaviour
         // MaxGravityDrop means the speed held or rose. Example: 0 m/s then 0 m/s gives 0, while -2
         // then -12 gives -10.
         float drop = speedNow - speedThen;
-        bool fast = speedNow > _settings.FastFallSpeed.Value && drop > _settings.MaxGravityDrop.Value;
+        bool gravityMissing = speedNow > _settings.FastFallSpeed.Value && drop > _settings.MaxGravityDrop.Value;
 
         // Counted up while the pair of conditions holds, and down again while it does not.
-        track.MissingFor = fast ? track.MissingFor + SampleSeconds : Mathf.Max(track.MissingFor - SampleSeconds, 0f);
+        track.MissingFor = gravityMissing ? track.MissingFor + SampleSeconds : Mathf.Max(track.MissingFor - SampleSeconds, 0f);
         TraceSample(character, track, now, ground, speedNow, drop);
         if (track.Flagged || track.MissingFor < _settings.FlagSeconds.Value)
         {
@@ -191,13 +191,13 @@ public sealed class FlightAudit : MonoBehaviour
         // A player is warped back only when BlockFlight is on, this client is host, a ground
         // position is known, the player is not local and the report does not spare them. Otherwise
         // they are only reported as suspect.
-        bool written = _detection.BlockFlight.Value
+        bool warpBack = _detection.BlockFlight.Value
             && PhotonNetwork.IsMasterClient
             && track.LastGround != null
             && !character.IsLocal
             && !_report.Spares(character.photonView.Owner);
         _report.Tag(character.photonView.Owner, FliesTag);
-        if (written)
+        if (warpBack)
         {
             _report.Recover(character.photonView.Owner, FindingCategory.Cheats, action + ", returned to the ground", true);
             SnapBack(character, track);
