@@ -85,8 +85,8 @@ namespace PeakSentinel.Detection
                         " (breaks it for everyone), always blocked", true);
             }
 
-            PhotonView fromView = call.ViewAt(0);
-            Character victim = fromView == null ? null : fromView.GetComponent<Character>();
+            PhotonView characterView = call.ViewAt(0);
+            Character victim = characterView == null ? null : characterView.GetComponent<Character>();
             // Without a character's view in the first argument, the tie isn't judged.
             if (victim == null)
             {
@@ -173,13 +173,13 @@ namespace PeakSentinel.Detection
         private void NoteFeed(RpcCall call)
         {
             var item = call.Component<Item>();
-            PhotonView balloon = call.ViewAt(1);
-            if (item != null && balloon != null && item.GetComponent<Action_Balloon>() != null)
+            PhotonView receiver = call.ViewAt(1);
+            if (item != null && receiver != null && item.GetComponent<Action_Balloon>() != null)
             {
                 // Keyed by the second argument's view. FedBalloon looks up a character's own view
                 // id, so only feeds to characters take effect. Old entries are never removed, only
                 // ignored once older than five seconds.
-                _fedAt[balloon.ViewID] = Time.time;
+                _fedAt[receiver.ViewID] = Time.time;
             }
         }
 

@@ -112,27 +112,27 @@ public sealed class EffectAudit : MonoBehaviour, IRpcAudit
 
     private void NoteConsume(RpcCall call)
     {
-        var itemView = call.ViewAt(0);
-        if (itemView == null || itemView.Owner == null) return;
+        var consumerView = call.ViewAt(0);
+        if (consumerView == null || consumerView.Owner == null) return;
 
         var item = call.Component<Item>();
-        // The eater is taken to be the owner of the item's view, keyed by actor number. A later
-        // meal replaces the earlier one.
-        _consumed[itemView.Owner.ActorNumber] = (Time.time, $"ate '{(item == null ? UnknownItem : item.GetItemName())}'");
+        // The eater is taken to be the owner of the consumer's view, keyed by actor number. A
+        // later meal replaces the earlier one.
+        _consumed[consumerView.Owner.ActorNumber] = (Time.time, $"ate '{(item == null ? UnknownItem : item.GetItemName())}'");
     }
 
     private void NoteFeed(RpcCall call)
     {
-        if (call.Argument(1) is not int itemViewId || call.Argument(2) is not int itemId) return;
+        if (call.Argument(1) is not int receiverViewId || call.Argument(2) is not int itemId) return;
 
-        var itemView = PhotonView.Find(itemViewId);
-        if (itemView == null || itemView.Owner == null) return;
+        var receiverView = PhotonView.Find(receiverViewId);
+        if (receiverView == null || receiverView.Owner == null) return;
 
         // The life modifier shifts the noted time: a feed at 100 s with 2 gives 102 s. If the
         // argument is missing, the shift is 0.
         var lifeMod = call.Argument(3) is float life ? life : 0f;
         var name = ItemDatabase.Instance.itemLookup.TryGetValue((ushort)itemId, out var item) ? item.GetItemName() : UnknownItem;
-        _consumed[itemView.Owner.ActorNumber] = (Time.time + lifeMod, $"was fed '{name}' by {PlayerNames.Name(call.Sender)}");
+        _consumed[receiverView.Owner.ActorNumber] = (Time.time + lifeMod, $"was fed '{name}' by {PlayerNames.Name(call.Sender)}");
     }
 
     private void Check(RpcCall call, Affliction.AfflictionType effect)
