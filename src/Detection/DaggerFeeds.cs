@@ -23,7 +23,7 @@ public sealed class DaggerFeeds : IRpcAudit
         var victim = call.ViewAt(1);
         // Only feed data from a view with Action_SacrificeFriend counts as a stab. The view in
         // argument 1 is taken as the victim.
-        if (victim != null && call.View != null && call.View.TryGetComponent(out Action_SacrificeFriend stab))
+        if (victim != null && call.View != null && call.View.TryGetComponent(out Action_SacrificeFriend _))
             _stabbedAt[victim.ViewID] = Time.time;
 
         // This audit only records and never blocks the call.

@@ -186,9 +186,8 @@ public sealed class StaminaAudit : MonoBehaviour
 
         // Item effects that keep stamina up.
         CharacterAfflictions afflictions = character.refs.afflictions;
-        Affliction affliction;
-        if (afflictions.HasAfflictionType(Affliction.AfflictionType.InfiniteStamina, out affliction)
-            || afflictions.HasAfflictionType(Affliction.AfflictionType.FasterBoi, out affliction))
+        if (afflictions.HasAfflictionType(Affliction.AfflictionType.InfiniteStamina, out _)
+            || afflictions.HasAfflictionType(Affliction.AfflictionType.FasterBoi, out _))
         {
             return StaminaItem;
         }
