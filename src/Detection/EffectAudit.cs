@@ -52,7 +52,7 @@ public sealed class EffectAudit : MonoBehaviour, IRpcAudit
         Affliction.AfflictionType.Cold,
     };
 
-    private PeakSentinel.Reporting.SuspicionReport _report;
+    private SuspicionReport _report;
     private DebugTrace _trace;
     private DetectionSettings _detection;
     private ItemRpcAudit _items;

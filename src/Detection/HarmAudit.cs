@@ -153,7 +153,7 @@ public sealed class HarmAudit : IRpcAudit {
         // items within 6 units of the destination.
         if (self == null || self.data.currentItem != null
             && self.data.currentItem.TryGetComponent<Action_WarpToRandomPlayer>(out _)
-            || _locator.OwnedNear<Peak.WarpOnThrow>(call.Sender, destination, WarpItemReach)) return true;
+            || _locator.OwnedNear<WarpOnThrow>(call.Sender, destination, WarpItemReach)) return true;
         string cause = _ascent.LandingCause(self);
         if (cause != null) {
             _report.Notice(call.Sender, FindingCategory.Cheats, "teleported themselves " + WhereTo(self, destination) + " (" + cause + ")");

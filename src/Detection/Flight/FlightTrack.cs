@@ -5,7 +5,7 @@ namespace PeakSentinel.Detection.Flight;
 /// <summary>What one player's flight suspicion has been doing since it was last standing.</summary>
 public sealed class FlightTrack
 {
-    private readonly System.Collections.Generic.List<(float Time, float Height)> _samples = new();
+    private readonly List<(float Time, float Height)> _samples = new();
 
     // How long gravity has been missing so far.
     public float MissingFor { get; set; }
