@@ -13,7 +13,7 @@ namespace PeakSentinel.Ui
 {
     using Photon.Realtime;
     /// <summary>
-    /// The drill-down behind a row in the Players tab (18.5): a player's whole life — name, look,
+    /// The drill-down behind a row in the Players tab: a player's whole life — name, look,
     /// mute and voice, cosmetics — together with every issue found about them. Built up front and
     /// hidden until asked for, so opening it costs nothing.
     /// </summary>

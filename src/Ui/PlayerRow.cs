@@ -5,7 +5,7 @@ using PeakSentinel.Reporting;
 
 namespace PeakSentinel.Ui
 {
-    /// <summary>One player's line in the Players tab (18.5): what they look like, what is happening
+    /// <summary>One player's line in the Players tab: what they look like, what is happening
     /// to them and what Sentinel found. Their name on its own opens their page; reused between
     /// refreshes instead of being rebuilt. The columns are fixed-width placeholders filled in when
     /// the row is arranged.</summary>

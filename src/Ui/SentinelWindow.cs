@@ -18,7 +18,7 @@ namespace PeakSentinel.Ui
 {
     using Photon.Realtime;
     /// <summary>
-    /// The Sentinel panel (18.4): an overlay drawn above the game. It opens and closes on the
+    /// The Sentinel panel: an overlay drawn above the game. It opens and closes on the
     /// configured toggle key and can be dragged by its title bar.
     /// </summary>
     public sealed class SentinelWindow : MonoBehaviour
@@ -230,7 +230,7 @@ namespace PeakSentinel.Ui
             // Outside a room there is no host, and the header says so.
             Player host = PhotonNetwork.InRoom ? PhotonNetwork.MasterClient : null;
 
-            // The True Final Ascent setting that would be in force (17.5C) — shown even before a
+            // The True Final Ascent setting that would be in force — shown even before a
             // lobby exists, so the game being played is never a mystery.
             string ascent = _services.Ascent.ModeName;
             // A null mode name leaves the line blank instead of showing the format with nothing in

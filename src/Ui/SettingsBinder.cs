@@ -46,7 +46,7 @@ namespace PeakSentinel.Ui
         }
 
         /// <summary>The same toggle, shifted right by <paramref name="level"/> steps — how the page
-        /// shows which toggles sit under another one (18.9).</summary>
+        /// shows which toggles sit under another one.</summary>
         public Toggle BindIndented(Transform parent, int level, string label, ConfigEntry<bool> entry)
         {
             var box = _ui.Row(parent, 0f);
@@ -58,7 +58,7 @@ namespace PeakSentinel.Ui
             return toggle;
         }
 
-        /// <summary>A toggle and the one that only matters while it is on, laid out in a pair (18.9):
+        /// <summary>A toggle and the one that only matters while it is on, laid out in a pair:
         /// the suboption gets the fixed width given up front, and <see cref="Depend"/> dims it while
         /// the main toggle is off.</summary>
         public Toggle BindPair(Transform parent, string label, ConfigEntry<bool> main,
@@ -97,7 +97,7 @@ namespace PeakSentinel.Ui
             _hints.Add((text, effect, scope));
         }
 
-        /// <summary>A line shown only while you are not the host (18.8).</summary>
+        /// <summary>A line shown only while you are not the host.</summary>
         public void HostNote(Transform parent)
         {
             _hostNotes.Add(_ui.Label(parent, HostOnly, TextSize, UiPalette.Suspicious, false).gameObject);

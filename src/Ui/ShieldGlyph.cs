@@ -6,7 +6,7 @@ using PeakSentinel.Ui;
 namespace PeakSentinel.Ui
 {
     /// <summary>
-    /// The shield drawn inline in a TMP label (ADR 0029): registers a sprite asset holding one
+    /// The shield drawn inline in a TMP label: registers a sprite asset holding one
     /// sprite named "shield", so rich text can show it through a sprite tag.
     /// </summary>
     public sealed class ShieldGlyph
