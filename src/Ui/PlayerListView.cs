@@ -151,9 +151,9 @@ public sealed class PlayerListView
         _ui.Spacer(buttons);
         AddButtons(buttons, player);
 
-        TextMeshProUGUI moved = _ui.Label(column, string.Empty, LineSize, UiPalette.Clean, true);
+        TextMeshProUGUI life = _ui.Label(column, string.Empty, LineSize, UiPalette.Clean, true);
         // The row keeps its text fields so ShowRows can update them without rebuilding.
-        _rowViews[actor] = new PlayerRow(name, face, moved, problems, ping);
+        _rowViews[actor] = new PlayerRow(name, face, life, problems, ping);
     }
 
     private void ShowRows()
