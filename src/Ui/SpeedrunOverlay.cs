@@ -55,7 +55,7 @@ namespace PeakSentinel.Ui
         /// <summary>
         /// Build resets _shown to this value so the next refresh redraws the text.
         /// </summary>
-        private (int, int, int, RunCategory, bool, bool, bool) _shown = (-1, -1, -1, RunCategory.NoMajorGlitches, false, false, false);
+        private (int Loot, int Monitor, int Journal, RunCategory Category, bool Luck, bool Integrity, bool Record) _shown = (-1, -1, -1, RunCategory.NoMajorGlitches, false, false, false);
         private bool _styled;
 
         private static readonly Color Quiet = new Color(0.85f, 0.85f, 0.85f, 1f);
@@ -96,15 +96,15 @@ namespace PeakSentinel.Ui
             StyleLikeFeed();
             _canvas.SetActive(true);
 
-            (int L, int Mo, int J, RunCategory Ca, bool Lu, bool Ig, bool Ri) key =
+            (int Loot, int Monitor, int Journal, RunCategory Category, bool Luck, bool Integrity, bool Record) key =
                 (_ledger.Version, _monitor.Version, _monitor.Journal.Version, _settings.Category.Value,
                  _settings.TrackLuck.Value, _settings.CheckIntegrity.Value, _settings.RecordRun.Value);
             // The text is only rebuilt when a counter or one of the shown settings has changed
             // since the last draw.
-            if (key.L != _shown.Item1 || key.Mo != _shown.Item2 || key.J != _shown.Item3 || key.Ca != _shown.Item4
-                || key.Lu != _shown.Item5 || key.Ig != _shown.Item6 || key.Ri != _shown.Item7)
+            if (key.Loot != _shown.Loot || key.Monitor != _shown.Monitor || key.Journal != _shown.Journal || key.Category != _shown.Category
+                || key.Luck != _shown.Luck || key.Integrity != _shown.Integrity || key.Record != _shown.Record)
             {
-                Show(key.Lu, key.Ig, key.Ri);
+                Show(key.Luck, key.Integrity, key.Record);
             }
             _shown = key;
         }
