@@ -24,7 +24,7 @@ public sealed class FindingFeed
     private const string Empty = "no findings yet";
     private const string NothingFound = "nothing matches the search";
     // Player names or finding text could carry one of these tags and break out of the noparse wrap.
-    private static readonly Regex NoParse = new("</?noparse>", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+    private static readonly Regex NoParse = new(NoParseTag, RegexOptions.Compiled | RegexOptions.IgnoreCase);
     private const string NoParseTag = "</?noparse>";
     private const string FixLabel = "Fix";
     private const string ConfirmFixLabel = "Not host! Fix?";

@@ -294,7 +294,7 @@ namespace PeakSentinel.Ui
             Stretch(viewport);
             // Keeps the placeholder and the caret off the card's edges.
             viewport.offsetMin = new Vector2(SearchInset, 2f);
-            viewport.offsetMax = new Vector2(-12f, -2f);
+            viewport.offsetMax = new Vector2(-SearchInset, -2f);
             // A long query is clipped inside the field instead of painting over its
             // neighbours.
             viewport.gameObject.AddComponent<RectMask2D>();
