@@ -145,7 +145,7 @@ public sealed class CloverSprite
     {
         var span = end - start;
         // Clamping keeps the nearest point on the segment instead of on the infinite line.
-        var beam = Mathf.Clamp01(Vector2.Dot(point - start, span) / span.sqrMagnitude);
-        return (point - (start + span * beam)).magnitude;
+        var t = Mathf.Clamp01(Vector2.Dot(point - start, span) / span.sqrMagnitude);
+        return (point - (start + span * t)).magnitude;
     }
 }

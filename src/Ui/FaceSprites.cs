@@ -133,7 +133,7 @@ public sealed class FaceSprites
     private float SegmentDistance(Vector2 point, Vector2 start, Vector2 end)
     {
         var span = end - start;
-        var beam = Mathf.Clamp01(Vector2.Dot(point - start, span) / span.sqrMagnitude);
-        return (point - (start + span * beam)).magnitude;
+        var t = Mathf.Clamp01(Vector2.Dot(point - start, span) / span.sqrMagnitude);
+        return (point - (start + span * t)).magnitude;
     }
 }
