@@ -94,7 +94,7 @@ namespace PeakSentinel.Ui.Pages
             {
                 // Each button's callback gets its own category.
                 RunCategory chosen = option;
-                _categoryButtons.Add((option, ui.Button(categoryRow, _rules.LabelOf(option), CategoryWidth, LineSize, () => Choose(chosen)).Item1.image));
+                _categoryButtons.Add((option, ui.Button(categoryRow, _rules.LabelOf(option), CategoryWidth, LineSize, () => Choose(chosen)).button.image));
             }
             _categoryHint = ui.Label(page, string.Empty, LineSize, UiPalette.Notice);
             binder.Bind(page, TrackLabel, settings.TrackLuck);
@@ -108,7 +108,7 @@ namespace PeakSentinel.Ui.Pages
             (_runLuck, _runSummary) = LuckLine(page, ResetLabel, ResetRun);
             (_todayLuck, _todaySummary) = LuckLine(page, ResetTodayLabel, ResetToday);
             // Only the scroll content is kept; Refresh destroys and rebuilds its rows.
-            _rows = ui.Scroll(page, 6f).Item2;
+            _rows = ui.Scroll(page, 6f).content;
             _shown.Loot = -1;
         }
 
