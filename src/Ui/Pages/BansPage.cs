@@ -30,7 +30,7 @@ public sealed class BansPage : ITabPage
     readonly TextMeshProUGUI _header;
     readonly TextMeshProUGUI _shareResult;
     readonly RectTransform _rows;
-    string? _shown;
+    string _shown;
 
     /// <summary>The header bar with the share buttons, the share result and the scrolling list.</summary>
     public BansPage(UiFactory ui, Transform parent, BanList bans, SuspicionReport report)
